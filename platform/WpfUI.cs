@@ -94,5 +94,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Resources
         public static string ModuleTitle => "New Session";
         public static string OpenOnlineSessionErrorTitle => "Online Session";
         public static string OpenOnlineSessionError => "The online session could not be opened.";
+        public static string NewSessionError => "The new session could not be created.";
     }
 }

@@ -144,66 +144,80 @@ namespace Brimerel.MIP.UI.NewSessionModule
         #endregion
 
         /// <summary>
-        /// Async void, so an exception here is not caught by the caller and there is no error popup
-        /// on this path.
+        /// Async void, so a failure is caught here and shown as an error popup.
         /// </summary>
         private async void CreateNewSession(string product)
         {
-           IInstrumentFacade instrumentFacade = _facadeFactory.GetInstrumentFacade();
-           Instrument defInstrument = await _facadeFactory.GetSettingsFacade("").GetCurrentUserDefaultInstrument();
-           // Starts at zero, so the default instrument is used only when its ProductId is zero or
-           // the product is "0_".
-           var productId = new short();
+           ISessionFacade sessionFacade = null;
+           try
+           {
+              IInstrumentFacade instrumentFacade = _facadeFactory.GetInstrumentFacade();
+              Instrument defInstrument = await _facadeFactory.GetSettingsFacade("").GetCurrentUserDefaultInstrument();
+              // Starts at zero, so the default instrument is used only when its ProductId is zero or
+              // the product is "0_".
+              var productId = new short();
          
-           // "0_" stands for the default instrument, whose product replaces the requested one.
-           if (product == "0_")
-           {
-              productId = defInstrument.InstrumentType.ProductId;
-              product = InstrumentIdentification.GetProduct(defInstrument.InstrumentType);
-           } 
-
-           var sessionFacade = _facadeFactory.GetSessionFacade(product);
-           var session = await sessionFacade.CreateNewSession(product);
-
-           if (defInstrument.InstrumentType.ProductId == productId)
-           {
-              session.Instrument = defInstrument;
-           }
-           else
-           {
-              //select first connected instrument
-              var instruments = (await instrumentFacade.GetConnectedInstruments()).Where(i => InstrumentIdentification.IsSameInstrumentType(i.InstType, product));
-              // Reassigns only when a matching instrument is connected and the session's current
-              // one is not among them.
-              if (instruments.Any() && !instruments.Any(i => i.SerialNumber == session.Instrument.SerialNumber))
+              // "0_" stands for the default instrument, whose product replaces the requested one.
+              if (product == "0_")
               {
-                 //assign connected instrument to session
-                 var instrument = await instrumentFacade.GetInstrument(instruments.First().SerialNumber);
-                 session.Instrument = instrument;
-              }
-           }
-           
-           // The temporary session is saved before the facade is disposed and before the view
-           // opens.
-           await sessionFacade.UpdateTemporarySession(session);
-           _facadeFactory.DisposeFacade(sessionFacade);
-           EventAggregator.GetEvent<OpenSessionView>().Publish(new OpenSessionViewPayload() { Session = session });
-           ModuleActionParameters parameter = new ModuleActionParameters {ModuleId = ModuleId, ViewId = ModuleId, Parameters = new object[] {}};
-           // The module closes itself after handing the session to the session view.
-           EventAggregator.GetEvent<CloseModule>().Publish(parameter);
+                 productId = defInstrument.InstrumentType.ProductId;
+                 product = InstrumentIdentification.GetProduct(defInstrument.InstrumentType);
+              } 
 
+              sessionFacade = _facadeFactory.GetSessionFacade(product);
+              var session = await sessionFacade.CreateNewSession(product);
+
+              if (defInstrument.InstrumentType.ProductId == productId)
+              {
+                 session.Instrument = defInstrument;
+              }
+              else
+              {
+                 //select first connected instrument
+                 var instruments = (await instrumentFacade.GetConnectedInstruments()).Where(i => InstrumentIdentification.IsSameInstrumentType(i.InstType, product));
+                 // Reassigns only when a matching instrument is connected and the session's current
+                 // one is not among them.
+                 if (instruments.Any() && !instruments.Any(i => i.SerialNumber == session.Instrument.SerialNumber))
+                 {
+                    //assign connected instrument to session
+                    var instrument = await instrumentFacade.GetInstrument(instruments.First().SerialNumber);
+                    session.Instrument = instrument;
+                 }
+              }
+           
+              // The temporary session is saved before the facade is disposed and before the view
+              // opens.
+              await sessionFacade.UpdateTemporarySession(session);
+              _facadeFactory.DisposeFacade(sessionFacade);
+              sessionFacade = null;
+              EventAggregator.GetEvent<OpenSessionView>().Publish(new OpenSessionViewPayload() { Session = session });
+           }
+           catch (Exception)
+           {
+              if (sessionFacade != null)
+              {
+                 _facadeFactory.DisposeFacade(sessionFacade);
+              }
+              EventAggregator.GetEvent<SendMessage>().Publish(new SendMessagePayload() { SendMessageType = SendMessagePayload.MessageType.Error, IsPopUp = true, Caption = AppWpf_UI_Common.ModuleTitle, Message = AppWpf_UI_Common.NewSessionError });
+           }
+           finally
+           {
+              ModuleActionParameters parameter = new ModuleActionParameters {ModuleId = ModuleId, ViewId = ModuleId, Parameters = new object[] {}};
+              // The module closes itself after handing the session to the session view, or after a failure.
+              EventAggregator.GetEvent<CloseModule>().Publish(parameter);
+           }
         }
 
 
         private async void DownloadNewSession(DownloadNewSessionPayload payload)
         {
+           // A fresh GUID folder per download keeps concurrent downloads from overwriting each
+           // other.
+           var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
            try
            {
               // Download file and store on tempdir
               var bytes = await WebDownloader.DownloadFile(payload.Url);
-              // A fresh GUID folder per download keeps concurrent downloads from overwriting each
-              // other.
-              var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
               var tempFile = Path.Combine(tempPath, "cloudS");
               Directory.CreateDirectory(tempPath);      
               using (Stream sourceStream = new MemoryStream(bytes))
@@ -223,17 +237,6 @@ namespace Brimerel.MIP.UI.NewSessionModule
                
 
               var sessions = await sessionBrowser.ImportSessions(payload.DownloadedBy, tempFilePath, items, ImportFileType.MobileCloud, payload.Msg);
-           
-              // Clear local storage tempdir
-              try
-              {
-                 // in legacy file delete original parent folder
-                 Directory.Delete(tempPath, true);
-              }
-              catch (Exception e)
-              {
-                 Console.WriteLine("Cannot clear temporary files from: {0}", tempPath);
-              }
 
               //Add Online Session to View
               this.EventAggregator.GetEvent<OpenSessionView>().Publish(new OpenSessionViewPayload() { Session = sessions.First() });
@@ -246,6 +249,19 @@ namespace Brimerel.MIP.UI.NewSessionModule
            }
            finally
            {
+              // Clear local storage tempdir, also after a failed import
+              try
+              {
+                 // in legacy file delete original parent folder
+                 if (Directory.Exists(tempPath))
+                 {
+                    Directory.Delete(tempPath, true);
+                 }
+              }
+              catch (Exception e)
+              {
+                 Console.WriteLine("Cannot clear temporary files from: {0}", tempPath);
+              }
               ModuleActionParameters parameter = new ModuleActionParameters { ModuleId = ModuleId, ViewId = ModuleId, Parameters = new object[] { } };
               // Closes the module on success and on failure alike.
               EventAggregator.GetEvent<CloseModule>().Publish(parameter);
