@@ -26,6 +26,16 @@ namespace Brimerel.MIP.Platform.Tests
         [Fact]
         public async Task WebDownloaderGetsTheBytesAndThrowsOnAnError()
         {
+            await Serve("5_", 2, async url =>
+            {
+                Assert.Equal("5_", Encoding.UTF8.GetString(await WebDownloader.DownloadFile(url + "file")));
+                await Assert.ThrowsAsync<WebException>(() => WebDownloader.DownloadFile(url + "missing"));
+            });
+        }
+
+        /// <summary>Serves body at /file on a free 127.0.0.1 port, 404 elsewhere, for the given number of requests while client runs.</summary>
+        internal static async Task Serve(string body, int requests, Func<string, Task> client)
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
@@ -35,17 +45,16 @@ namespace Brimerel.MIP.Platform.Tests
             listener.Start();
             var server = Task.Run(async () =>
             {
-                for (var i = 0; i < 2; i++)
+                for (var i = 0; i < requests; i++)
                 {
                     var context = await listener.GetContextAsync();
-                    var body = Encoding.UTF8.GetBytes("5_");
+                    var bytes = Encoding.UTF8.GetBytes(body);
                     context.Response.StatusCode = context.Request.Url.AbsolutePath == "/file" ? 200 : 404;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }
             });
-            Assert.Equal("5_", Encoding.UTF8.GetString(await WebDownloader.DownloadFile(url + "file")));
-            await Assert.ThrowsAsync<WebException>(() => WebDownloader.DownloadFile(url + "missing"));
+            await client(url);
             await server;
             listener.Stop();
         }

@@ -14,10 +14,11 @@ namespace Brimerel.MIP.UI.NewSessionModule.Example
     {
         public InstrumentFacade Instruments { get; } = new InstrumentFacade();
         public SettingsFacade Settings { get; } = new SettingsFacade();
+        public SessionFacade Sessions { get; } = new SessionFacade();
 
         public IInstrumentFacade GetInstrumentFacade() => Instruments;
         public ISettingsFacade GetSettingsFacade(string user) => Settings;
-        public ISessionFacade GetSessionFacade(string product) => new SessionFacade();
+        public ISessionFacade GetSessionFacade(string product) => Sessions;
         public ISessionBrowserFacade GetSessionBrowserFacade() => new SessionBrowserFacade();
         public void DisposeFacade(object facade) => (facade as IDisposable)?.Dispose();
     }
