@@ -107,7 +107,7 @@ namespace Brimerel.MIP.UI.NewSessionModule
             // the cast throws.
             if (parameters.Parameter is Tuple<string, string>)
             {
-               product = (parameters.Parameter as Tuple<string, string>).Item1.ToString();
+               product = (parameters.Parameter as Tuple<string, string>).Item1;
             }
             else
             {
@@ -133,8 +133,7 @@ namespace Brimerel.MIP.UI.NewSessionModule
         #region Action Methods
       public IEnumerable<UserControl> DoPreload()
         {
-            var views = new List<UserControl>();
-            return views;
+            return new List<UserControl>();
         }
 
         private bool CloseView()
@@ -155,7 +154,7 @@ namespace Brimerel.MIP.UI.NewSessionModule
               Instrument defInstrument = await _facadeFactory.GetSettingsFacade("").GetCurrentUserDefaultInstrument();
               // Starts at zero, so the default instrument is used only when its ProductId is zero or
               // the product is "0_".
-              var productId = new short();
+              short productId = 0;
          
               // "0_" stands for the default instrument, whose product replaces the requested one.
               if (product == "0_")
