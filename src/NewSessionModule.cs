@@ -240,7 +240,7 @@ namespace Brimerel.MIP.UI.NewSessionModule
               //Add Online Session to View
               this.EventAggregator.GetEvent<OpenSessionView>().Publish(new OpenSessionViewPayload() { Session = sessions.First() });
            }
-           catch (Exception e)
+           catch (Exception)
            {
               EventAggregator.GetEvent<SendMessage>().Publish(new SendMessagePayload() { SendMessageType = SendMessagePayload.MessageType.Error, IsPopUp = true, Caption = AppWpf_UI_Common.OpenOnlineSessionErrorTitle, Message = AppWpf_UI_Common.OpenOnlineSessionError });
               // The finally block still runs after this return, so the module always closes.
@@ -257,7 +257,7 @@ namespace Brimerel.MIP.UI.NewSessionModule
                     Directory.Delete(tempPath, true);
                  }
               }
-              catch (Exception e)
+              catch (Exception)
               {
                  Console.WriteLine("Cannot clear temporary files from: {0}", tempPath);
               }
